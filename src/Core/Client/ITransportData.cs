@@ -1,0 +1,7 @@
+namespace VALRELIO.Runtime.Messaging.Core.Client
+{
+    public interface ITransportData
+    {
+        Message Message { get; }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace VALRELIO.Runtime.Messaging.Core.Instruments
+{
+    internal enum PersistentMode
+    {
+        Memory = 0,
+
+        SQL = 1
+    }
+}

@@ -1,0 +1,7 @@
+namespace VALRELIO.Runtime.Messaging.Core.Kernel
+{
+    internal interface IProviderAware
+    {
+        void SetProvider(AbstractMessagingProvider provider);
+    }
+}

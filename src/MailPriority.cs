@@ -1,0 +1,9 @@
+namespace VALRELIO.Runtime.Messaging
+{
+    internal enum MailPriority
+    {
+        Normal,
+        Low,
+        High
+    }
+}
