@@ -1,5 +1,4 @@
 using VALRELIO.Runtime.Core;
-using VALRELIO.Runtime.Messaging.Utility;
 using VALRELIO.Runtime.Messaging.Core.Kernel;
 
 

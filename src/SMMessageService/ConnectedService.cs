@@ -32,17 +32,55 @@ namespace VALRELIO.Runtime.Messaging.SMMessageService {
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
-    [System.ServiceModel.MessageContractAttribute(IsWrapped=false)]
-    public class SendSmsByFeikeResponse {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.vendor.example/", Order=0, Name="SendSmsByFeikeResponse")]
-        public VALRELIO.Runtime.Messaging.SMMessageService.SendSmsByFeikeResponseBody Body;
+    [System.Runtime.Serialization.DataContractAttribute(Namespace="http://www.braletor.com/")]
+    public class SendSmsRequestBody {
+        [System.Runtime.Serialization.DataMemberAttribute(EmitDefaultValue=false, Order=0)]
+        public string mobile;
         
-        public SendSmsByFeikeResponse() {
-        }
+        [System.Runtime.Serialization.DataMemberAttribute(EmitDefaultValue=false, Order=1)]
+        public string text;
         
-        public SendSmsByFeikeResponse(VALRELIO.Runtime.Messaging.SMMessageService.SendSmsByFeikeResponseBody Body) {
-            this.Body = Body;
-        }
+        [System.Runtime.Serialization.DataMemberAttribute(EmitDefaultValue=false, Order=2)]
+        public string username;
+        
+        [System.Runtime.Serialization.DataMemberAttribute(EmitDefaultValue=false, Order=3)]
+        public string password;
+    }
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
+    [System.Runtime.Serialization.DataContractAttribute(Namespace="http://www.braletor.com/")]
+    public class SendSmsResponseBody {
+        [System.Runtime.Serialization.DataMemberAttribute(Order=0)]
+        public int SendSmsResult;
+    }
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
+    [System.Runtime.Serialization.DataContractAttribute(Namespace="http://www.braletor.com/")]
+    public class SendSmsBySuperskyRequestBody {
+        [System.Runtime.Serialization.DataMemberAttribute(EmitDefaultValue=false, Order=0)]
+        public string mobile;
+        
+        [System.Runtime.Serialization.DataMemberAttribute(EmitDefaultValue=false, Order=1)]
+        public string text;
+        
+        [System.Runtime.Serialization.DataMemberAttribute(EmitDefaultValue=false, Order=2)]
+        public string username;
+        
+        [System.Runtime.Serialization.DataMemberAttribute(EmitDefaultValue=false, Order=3)]
+        public string password;
+    }
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
+    [System.Runtime.Serialization.DataContractAttribute(Namespace="http://www.braletor.com/")]
+    public class SendSmsBySuperskyResponseBody {
+        [System.Runtime.Serialization.DataMemberAttribute(Order=0)]
+        public int SendSmsBySuperskyResult;
     }
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]

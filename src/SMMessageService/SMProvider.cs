@@ -68,6 +68,8 @@ namespace VALRELIO.Runtime.Messaging.SMMessageService
     [GeneratedCode("System.ServiceModel", "4.0.0.0")]
     public partial class SendSmsBySuperskyResponse
     {
+        [MessageBodyMember(Namespace="http://www.braletor.com/", Order=0, Name="SendSmsBySuperskyResponse")]
+        public SendSmsBySuperskyResponseBody Body;
     }
 
 

@@ -99,6 +99,7 @@ namespace VALRELIO.Runtime.Messaging.Core.Client
         private static readonly IGTPLog logger = VALRELIOLogManager.GetLogger<DefaultMessageClientFactory>();
         private IMessageSender _sender;
         private AbstractMessagingProvider _provider;
+        private string _center;
 
         internal IMessageSender Sender
         {
@@ -138,8 +139,8 @@ namespace VALRELIO.Runtime.Messaging.Core.Client
             }
             else
             {
-                //将新获得的消息中心地址配置，设置到发送者
-                _sender.SetCenter(ip.IpAddress);
+                //记下消息中心地址，发送者打开队列之前设置到发送者
+                _center = ip.IpAddress;
             }
         }
 
@@ -160,6 +161,10 @@ namespace VALRELIO.Runtime.Messaging.Core.Client
             //创建一个消息发送者对象
             _sender = AbstractMessageSender.GetSender(queueConfig.QueueType);
             ((IProviderAware)_sender).SetProvider(_provider);
+            if (_center != null)
+            {
+                _sender.SetCenter(_center);
+            }
             _sender.LoadFromConfig(senderConfig, queueConfig);
         }
 

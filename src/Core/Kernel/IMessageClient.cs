@@ -2,8 +2,6 @@ using System;
 using System.ServiceModel;
 
 using VALRELIO.Runtime.Messaging.Core;
-using VALRELIO.Runtime.Services.AccessGate;
-using VALRELIO.Runtime.ExceptionEx;
 
 namespace VALRELIO.Runtime.Messaging.Core.Kernel
 {

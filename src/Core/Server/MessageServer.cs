@@ -1,4 +1,3 @@
-using VALRELIO.Common.Threading;
 using VALRELIO.Runtime.Config.Runtime;
 using VALRELIO.Runtime.Messaging.Core;
 using VALRELIO.Runtime.Messaging.Core.Kernel;

@@ -21,7 +21,7 @@ namespace VALRELIO.Runtime.Messaging.Core.Kernel.Channels
         private IMessageSink[] _sinks;
 
 
-        internal MessageChannel(string channelName, IMessageSink[] sinks)
+        internal MessageChannel(string channelName, params IMessageSink[] sinks)
         {
             if (channelName == null)
             {

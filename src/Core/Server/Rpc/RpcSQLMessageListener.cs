@@ -3,7 +3,6 @@ using VALRELIO.Runtime.Messaging.Core.Instruments;
 using VALRELIO.Runtime.Messaging.Core.Instruments.Rpc;
 using VALRELIO.Runtime.Messaging.Core.Instruments.Rpc.ServiceModel;
 using VALRELIO.Runtime.Messaging.Core.Instruments.InProc;
-using VALRELIO.Runtime.Messaging.Exceptions;
 using VALRELIO.Runtime.Core;
 
 namespace VALRELIO.Runtime.Messaging.Core.Server.Rpc

@@ -1,0 +1,28 @@
+using System;
+using System.IO;
+using System.ServiceModel;
+
+namespace VALRELIO.Runtime.Messaging.Core.Instruments.Rpc.ServiceModel
+{
+    /// <summary>
+    /// 服务一个远程消息队列的WCF宿主，地址为 common/queues/{队列名}.wsx
+    /// </summary>
+    internal class MessageQueueServiceHost : ServiceHost
+    {
+        private readonly RemoteQueueKey2 _key;
+
+        public MessageQueueServiceHost(Type serviceType, Uri queueAddress)
+            : base(serviceType, queueAddress)
+        {
+            _key = new RemoteQueueKey2(queueAddress.Port, Path.GetFileNameWithoutExtension(queueAddress.AbsolutePath));
+        }
+
+        /// <summary>
+        /// 本宿主所服务的队列
+        /// </summary>
+        public RemoteQueueKey2 Key
+        {
+            get { return _key; }
+        }
+    }
+}
