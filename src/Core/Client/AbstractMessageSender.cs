@@ -240,11 +240,10 @@ namespace VALRELIO.Runtime.Messaging.Core.Client
                 Message rawMessage = resultCallback.RawMessage;
                 string key = rawMessage.UniqueId;
                 //IsCompleted属性技术上似乎没有意义，甚终有可能死锁
-                object value;
-                if (AsyncResultContext.TryRemove(key, out value)
-                    && resultCallback.IsCompleted)
+                //应答由接收循环从登记表中取出，设置在ReturnMessage上
+                if (resultCallback.IsCompleted)
                 {
-                    replyMsg = (ReplyMessage)value;
+                    replyMsg = resultCallback.ReturnMessage;
 
                     if (replyMsg.IsFault)
                     {

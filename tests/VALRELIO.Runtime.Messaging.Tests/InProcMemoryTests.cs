@@ -1,0 +1,125 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading;
+using VALRELIO.Runtime.Messaging.Core;
+using VALRELIO.Runtime.Messaging.Core.Notify;
+using Xunit;
+using static VALRELIO.Runtime.Messaging.Tests.TestRuntime;
+
+namespace VALRELIO.Runtime.Messaging.Tests
+{
+    public class InProcMemoryTests : TransportJobs
+    {
+        protected override string QueueType
+        {
+            get { return "InProcMemory"; }
+        }
+
+        [Fact]
+        public void Send_throws_the_timeout_error_when_no_reply_comes_in_time()
+        {
+            string config = Configuration(QueueType, QueueName, Channel("slow" + Id, TestSink("SleepMs", "2500")), timeout: 1);
+            using (Start(config))
+            {
+                var error = Assert.Throws<VALRELIOMessagingException>(
+                    () => MessageSenderFactory.CreateMessageClient().Send(NewMessage("slow" + Id, "a")));
+                Assert.Contains("SENDER_SYNC_MESSAGE_TIMEOUT", error.Message);
+            }
+        }
+
+        [Fact]
+        public void FireEvent_reaches_the_subscribers_of_that_module_and_event_only()
+        {
+            var hit = new Subscriber();
+            var otherEvent = new Subscriber();
+            var otherModule = new Subscriber();
+            BroadcastingEventManager.RegisterEventSubscriber("m" + Id, "saved", hit);
+            BroadcastingEventManager.RegisterEventSubscriber("m" + Id, "deleted", otherEvent);
+            BroadcastingEventManager.RegisterEventSubscriber("n" + Id, "saved", otherModule);
+            using (StartWith())
+            {
+                BroadcastingEventManager.FireEvent("m" + Id, "saved", new Dictionary<string, object> { { "id", 42 } });
+                WaitFor(() => hit.Arguments != null);
+                Thread.Sleep(300);
+                Assert.Equal(42, hit.Arguments["id"]);
+                Assert.Null(otherEvent.Arguments);
+                Assert.Null(otherModule.Arguments);
+            }
+        }
+
+        [Fact]
+        public void A_message_type_with_no_channel_is_dropped_with_a_warning()
+        {
+            var log = new StringWriter();
+            TextWriter stderr = Console.Error;
+            Console.SetError(TextWriter.Synchronized(log));
+            try
+            {
+                using (StartWith(Channel("known" + Id, TestSink())))
+                {
+                    var client = MessageSenderFactory.CreateMessageClient();
+                    client.SendAsync(NewMessage("unknown" + Id, "a"));
+                    client.Send(NewMessage("known" + Id, "b"));
+                    WaitFor(() => log.ToString().Contains("unknown" + Id));
+                }
+            }
+            finally
+            {
+                Console.SetError(stderr);
+            }
+            Assert.Contains("Warn", log.ToString());
+            Assert.Empty(TestSink.Of("unknown" + Id));
+        }
+
+        [Fact]
+        public void Without_a_messaging_provider_the_client_does_nothing()
+        {
+            string config = Configuration(QueueType, QueueName, Channel("nop" + Id, TestSink()), provider: "other");
+            using (Start(config))
+            {
+                var client = MessageSenderFactory.CreateMessageClient();
+                client.Send(NewMessage("nop" + Id, "a"));
+                client.SendAsync(NewMessage("nop" + Id, "b"));
+                Thread.Sleep(500);
+                Assert.Empty(TestSink.Of("nop" + Id));
+            }
+        }
+
+        [Fact]
+        public void OnRefresh_loads_the_changed_configuration()
+        {
+            using (var runtime = StartWith(Channel("r" + Id, TestSink("Tag", "before"))))
+            {
+                runtime.Refresh(Configuration(QueueType, QueueName + "b", Channel("r" + Id, TestSink("Tag", "after"))));
+                ReplyMessage reply = null;
+                MessageSenderFactory.CreateMessageClient().SendAsync(NewMessage("r" + Id, "x"), r => reply = r);
+                WaitFor(() => reply != null);
+                Assert.Equal("after:x", reply.Body);
+            }
+        }
+
+        [Fact]
+        public void OnStop_stops_the_engine_after_the_receive_it_had_begun()
+        {
+            var runtime = Start(Configuration(QueueType, QueueName, Channel("s" + Id, TestSink()), threads: 1));
+            runtime.Dispose();
+            var client = MessageSenderFactory.CreateMessageClient();
+            client.SendAsync(NewMessage("s" + Id, "first"));
+            client.SendAsync(NewMessage("s" + Id, "second"));
+            WaitFor(() => TestSink.Of("s" + Id).Count == 1);
+            Thread.Sleep(500);
+            Assert.Single(TestSink.Of("s" + Id));
+        }
+
+        private class Subscriber : IBroadcastEventSubscriber
+        {
+            public IDictionary<string, object> Arguments;
+
+            public void DoEvent(string moduleName, string eventName, IDictionary<string, object> arguments)
+            {
+                Arguments = arguments;
+            }
+        }
+    }
+}

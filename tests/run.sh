@@ -1,0 +1,7 @@
+#!/usr/bin/env bash
+# Builds the project, the example and the stand-ins, then runs all the tests under Mono.
+set -euo pipefail
+cd "$(dirname "$0")/.."
+dotnet build example/Example.csproj
+dotnet build tests/VALRELIO.Runtime.Messaging.Tests
+dotnet test tests/VALRELIO.Runtime.Messaging.Tests --no-build
