@@ -129,16 +129,15 @@ from InProcQueue limit 1", ParameterPrefix);
             return ret;
         }
         /// <summary>
-        /// Only a DbException counts as invalid; an exception thrown by Open itself propagates to
-        /// the caller.
+        /// A DbException, from opening the file or from the test query, counts as invalid.
         /// </summary>
         private static bool TestConnection(string sqlFileFullName)
         {
             DbConnection conn = CreateConnection(sqlFileFullName, false);
-            conn.Open();
             DbCommand cmd = conn.CreateCommand();
             try
             {
+                conn.Open();
                 cmd.CommandText = TEST_SQL;
                 cmd.ExecuteScalar();
                 return true;

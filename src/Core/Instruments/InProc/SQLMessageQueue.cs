@@ -108,7 +108,9 @@ namespace VALRELIO.Runtime.Messaging.Core.Instruments.InProc
 			object responseQueueName = DBNull.Value;
 			if (responseQueue != null)
 			{
-				responseQueueName = responseQueue.Key.QueueName;
+				// RPC队列的消息保存在本地队列"$Private@队列名"中，应答也放到那里
+				responseQueueName = responseQueue is InProcMessageQueue
+					? responseQueue.Key.QueueName : "$Private@" + responseQueue.Key.QueueName;
 			}
 
 			Hashtable parameters = new Hashtable();
@@ -145,7 +147,7 @@ namespace VALRELIO.Runtime.Messaging.Core.Instruments.InProc
 			string queueName = GetValue<string>(values, 4);
 			if (queueName != null)
 			{
-				LocalQueueKey key = new LocalQueueKey("$Private@" + queueName);
+				LocalQueueKey key = new LocalQueueKey(queueName);
 				
 				valrelioMessage.SetResponseQueue(Open(key));
 			}

@@ -1,0 +1,91 @@
+using System.Data.Common;
+using System.IO;
+using System.Linq;
+using Xunit;
+using static VALRELIO.Runtime.Messaging.Tests.TestRuntime;
+
+namespace VALRELIO.Runtime.Messaging.Tests
+{
+    public class InProcSqlTests : TransportJobs
+    {
+        protected override string QueueType
+        {
+            get { return "InProcSQL"; }
+        }
+
+        private string QueueFile
+        {
+            get { return Path.Combine(Dir, "App_Data", "data", "FileStorage", "DataFiles", "queues", QueueName + ".gmq"); }
+        }
+
+        [Fact]
+        public void Bodies_of_the_projects_own_types_arrive_whole_through_the_queue_file()
+        {
+            var im = GTPIMMessage.CreateIMMessage(new long[] { 5, 6 }, "hello");
+            im.Sender = 9;
+            im.ReserveDays = 4;
+            im.CustomInfo = "ci";
+            var mail = VALRELIOMailMessage.CreateMailMessage(new[] { new MailAddress("a@b.test", "A") }, "subject", "body", true);
+            mail.CC.Add(new MailAddress("c@b.test"));
+            using (StartWith(Channel("body" + Id, TestSink())))
+            {
+                var client = MessageSenderFactory.CreateMessageClient();
+                client.Send(NewMessage("body" + Id, im));
+                client.Send(NewMessage("body" + Id, mail));
+            }
+            var bodies = TestSink.Of("body" + Id).Select(m => m.Body).ToList();
+            var imCopy = Assert.IsType<GTPIMMessage>(bodies[0]);
+            Assert.NotSame(im, imCopy);
+            Assert.Equal(new long[] { 5, 6 }, imCopy.To.OrderBy(t => t));
+            Assert.Equal(new object[] { "hello", 9L, 4, "ci" }, new object[] { imCopy.Content, imCopy.Sender, imCopy.ReserveDays, imCopy.CustomInfo });
+            var mailCopy = Assert.IsType<VALRELIOMailMessage>(bodies[1]);
+            Assert.Equal(new object[] { "a@b.test", "A", "c@b.test", "subject", "body", true },
+                new object[] { mailCopy.To[0].Address, mailCopy.To[0].DisplayName, mailCopy.CC[0].Address, mailCopy.Subject, mailCopy.Body, mailCopy.IsBodyHtml });
+        }
+
+        [Fact]
+        public void A_message_sent_while_no_engine_runs_is_kept_in_its_queue_file_and_handled_after_a_restart()
+        {
+            string config = Configuration(QueueType, QueueName, Channel("keep" + Id, TestSink()), threads: 1);
+            Start(config).Dispose();
+            var client = MessageSenderFactory.CreateMessageClient();
+            // The stopped engine still ends the one receive it had begun.
+            client.SendAsync(NewMessage("keep" + Id, "taken by the receive begun before the stop"));
+            WaitFor(() => TestSink.Of("keep" + Id).Count == 1);
+            client.SendAsync(NewMessage("keep" + Id, "kept"));
+            System.Threading.Thread.Sleep(500);
+            Assert.Equal(1L, CountStoredMessages());
+
+            using (Start(config))
+            {
+                WaitFor(() => TestSink.Of("keep" + Id).Count == 2);
+            }
+            Assert.Equal("kept", TestSink.Of("keep" + Id)[1].Body);
+        }
+
+        [Fact]
+        public void A_queue_file_that_is_not_a_database_is_replaced_by_the_template()
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(QueueFile));
+            File.WriteAllText(QueueFile, "not a database, not a database, not a database, not a database, not a database");
+            using (StartWith(Channel("bad-file" + Id, TestSink())))
+            {
+                MessageSenderFactory.CreateMessageClient().Send(NewMessage("bad-file" + Id, "a"));
+            }
+            Assert.Single(TestSink.Of("bad-file" + Id));
+            Assert.Equal(0L, CountStoredMessages());
+        }
+
+        private long CountStoredMessages()
+        {
+            using (DbConnection connection = DbProviderFactories.GetFactory("System.Data.SQLite").CreateConnection())
+            {
+                connection.ConnectionString = "data source=" + QueueFile;
+                connection.Open();
+                DbCommand command = connection.CreateCommand();
+                command.CommandText = "select count(*) from InProcQueue";
+                return (long)command.ExecuteScalar();
+            }
+        }
+    }
+}
