@@ -2,6 +2,9 @@
 # Builds the project, the example and the stand-ins, then runs all the tests under Mono.
 set -euo pipefail
 cd "$(dirname "$0")/.."
+# Every started engine keeps its receives waiting on pool threads, and Mono adds pool threads
+# slowly unless it may have many per core.
+export MONO_THREADS_PER_CPU=100
 dotnet build example/Example.csproj
 dotnet build tests/VALRELIO.Runtime.Messaging.Tests
 dotnet test tests/VALRELIO.Runtime.Messaging.Tests --no-build

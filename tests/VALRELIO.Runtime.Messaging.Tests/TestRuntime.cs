@@ -30,8 +30,9 @@ namespace VALRELIO.Runtime.Messaging.Tests
 
         static TestRuntime()
         {
-            // Every started engine keeps its receives waiting on pool threads.
-            ThreadPool.SetMinThreads(200, 200);
+            // Under Mono, once a WCF host opens in the tests' AppDomain, system.data is read from the
+            // machine configuration only; the provider table is read once and then kept.
+            System.Data.Common.DbProviderFactories.GetFactory("System.Data.SQLite");
             Directory.CreateDirectory(Dir);
         }
 

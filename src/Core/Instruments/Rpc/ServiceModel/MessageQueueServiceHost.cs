@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.ServiceModel;
+using System.Transactions;
 
 namespace VALRELIO.Runtime.Messaging.Core.Instruments.Rpc.ServiceModel
 {
@@ -15,6 +16,17 @@ namespace VALRELIO.Runtime.Messaging.Core.Instruments.Rpc.ServiceModel
             : base(serviceType, queueAddress)
         {
             _key = new RemoteQueueKey2(queueAddress.Port, Path.GetFileNameWithoutExtension(queueAddress.AbsolutePath));
+        }
+
+        /// <summary>
+        /// Mono's ServiceHost leaves an ambient transaction on the thread that opens it, which the
+        /// SQLite queue connections opened later on that thread would enlist in: the caller's is restored.
+        /// </summary>
+        protected override void OnOpen(TimeSpan timeout)
+        {
+            Transaction ambient = Transaction.Current;
+            base.OnOpen(timeout);
+            Transaction.Current = ambient;
         }
 
         /// <summary>
