@@ -51,24 +51,17 @@ namespace VALRELIO.Runtime.Messaging.Tests
         [Fact]
         public void A_message_type_with_no_channel_is_dropped_with_a_warning()
         {
-            var log = new StringWriter();
-            TextWriter stderr = Console.Error;
-            Console.SetError(TextWriter.Synchronized(log));
-            try
+            string log = CaptureLog(captured =>
             {
                 using (StartWith(Channel("known" + Id, TestSink())))
                 {
                     var client = MessageSenderFactory.CreateMessageClient();
                     client.SendAsync(NewMessage("unknown" + Id, "a"));
                     client.Send(NewMessage("known" + Id, "b"));
-                    WaitFor(() => log.ToString().Contains("unknown" + Id));
+                    WaitFor(() => captured.ToString().Contains("unknown" + Id));
                 }
-            }
-            finally
-            {
-                Console.SetError(stderr);
-            }
-            Assert.Contains("Warn", log.ToString());
+            });
+            Assert.Contains("Warn DefaultMessageDispatcher: 未找到类型为【unknown" + Id, log);
             Assert.Empty(TestSink.Of("unknown" + Id));
         }
 

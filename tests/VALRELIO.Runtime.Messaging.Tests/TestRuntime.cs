@@ -30,9 +30,10 @@ namespace VALRELIO.Runtime.Messaging.Tests
 
         static TestRuntime()
         {
-            // Under Mono, once a WCF host opens in the tests' AppDomain, system.data is read from the
-            // machine configuration only; the provider table is read once and then kept.
+            // Under Mono, sections that the tests' AppDomain first reads after a WCF host has opened come
+            // from the process's own configuration; these are read once and then kept.
             System.Data.Common.DbProviderFactories.GetFactory("System.Data.SQLite");
+            System.Configuration.ConfigurationManager.AppSettings.Get("AccessGate.PlatId");
             Directory.CreateDirectory(Dir);
         }
 
@@ -110,6 +111,25 @@ namespace VALRELIO.Runtime.Messaging.Tests
         public static Message NewMessage(string messageType, object body)
         {
             return new Message { MessageType = messageType, Body = body };
+        }
+
+        /// <summary>
+        /// What the runtime logs while the action runs.
+        /// </summary>
+        public static string CaptureLog(Action<StringWriter> action)
+        {
+            var log = new StringWriter();
+            TextWriter stderr = Console.Error;
+            Console.SetError(TextWriter.Synchronized(log));
+            try
+            {
+                action(log);
+            }
+            finally
+            {
+                Console.SetError(stderr);
+            }
+            return log.ToString();
         }
 
         public static void WaitFor(Func<bool> condition, int milliseconds = 15000)

@@ -418,6 +418,8 @@ namespace VALRELIO.Runtime.Messaging.Core.Instruments.Rpc.ServiceModel
                 {
                     logger.WriteExceptionLog(ex);
                     (_innerService as ICommunicationObject).Abort();
+                    // Mono disposes the factory's transport along with an aborted channel: the factory is made anew
+                    _channelFactoryFactory.GetChannelFactory().Abort();
                     if (shouldRetry)
                     {
                         //如果重试一次后失败，则抛出异常
