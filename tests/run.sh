@@ -5,6 +5,8 @@ cd "$(dirname "$0")/.."
 # Every started engine keeps its receives waiting on pool threads, and Mono adds pool threads
 # slowly unless it may have many per core.
 export MONO_THREADS_PER_CPU=100
+# Mono's System.Messaging over the RabbitMQ server on this machine.
+export MONO_MESSAGING_PROVIDER=rabbitmq
 dotnet build example/Example.csproj
 dotnet build tests/VALRELIO.Runtime.Messaging.Tests
 dotnet test tests/VALRELIO.Runtime.Messaging.Tests --no-build

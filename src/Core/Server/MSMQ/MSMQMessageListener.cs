@@ -61,7 +61,7 @@ namespace VALRELIO.Runtime.Messaging.Core.Server.MSMQ {
             if (queue != null) {
                 logger.WriteTraceLog(LogLevel.Debug, string.Format("开始处理reply数据,path为{0}", queue.Path));
                 queue.Formatter = _messageQueue.Formatter;
-                var replyMsg = new System.Messaging.Message(msg, queue.Formatter);
+                var replyMsg = new System.Messaging.Message(msg) { Formatter = queue.Formatter };
                 queue.Send(replyMsg);
             }
         }
