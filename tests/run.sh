@@ -9,4 +9,5 @@ export MONO_THREADS_PER_CPU=100
 export MONO_MESSAGING_PROVIDER=rabbitmq
 dotnet build example/Example.csproj
 dotnet build tests/VALRELIO.Runtime.Messaging.Tests
-dotnet test tests/VALRELIO.Runtime.Messaging.Tests --no-build
+# The mail tests' MX lookup asks the DNS server that they start on 127.0.0.1: the tests' resolver names it.
+unshare --mount bash -c 'mount --bind tests/resolv.conf /etc/resolv.conf && exec dotnet test tests/VALRELIO.Runtime.Messaging.Tests --no-build'

@@ -1,10 +1,9 @@
 using System;
 using System.Collections.Generic;
-using System.Collections.Specialized;
-using System.Configuration;
+using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.ServiceModel;
+using System.Xml.Linq;
 using VALRELIO.Runtime.Messaging.Core;
 using Xunit;
 using static VALRELIO.Runtime.Messaging.Tests.TestRuntime;
@@ -65,7 +64,13 @@ namespace VALRELIO.Runtime.Messaging.Tests
         [Fact]
         public void The_centre_that_the_access_gateway_names_takes_the_sends_without_a_host()
         {
-            SetAppSetting("AccessGate.Service.messaging", ThisHostByName + ":" + Port);
+            // The access gateway stand-in reads the host's configuration file on each call.
+            string file = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile;
+            string original = File.ReadAllText(file);
+            var config = XDocument.Parse(original);
+            config.Root.Element("appSettings").Add(new XElement("add",
+                new XAttribute("key", "AccessGate.Service.messaging"), new XAttribute("value", ThisHostByName + ":" + Port)));
+            config.Save(file);
             try
             {
                 using (StartWith(Channel("centre" + Id, TestSink())))
@@ -78,26 +83,8 @@ namespace VALRELIO.Runtime.Messaging.Tests
             }
             finally
             {
-                SetAppSetting("AccessGate.Service.messaging", null);
+                File.WriteAllText(file, original);
             }
-        }
-
-        /// <summary>
-        /// Changes the host's setting that the access gateway stand-in reads. Mono reads a refreshed
-        /// section from the process's own configuration once a WCF host has opened, so the loaded
-        /// settings are changed in place.
-        /// </summary>
-        private static void SetAppSetting(string key, string value)
-        {
-            var settings = ConfigurationManager.AppSettings;
-            var readOnly = typeof(NameObjectCollectionBase).GetProperty("IsReadOnly", BindingFlags.Instance | BindingFlags.NonPublic);
-            readOnly.SetValue(settings, false);
-            settings.Remove(key);
-            if (value != null)
-            {
-                settings.Add(key, value);
-            }
-            readOnly.SetValue(settings, true);
         }
     }
 

@@ -30,10 +30,9 @@ namespace VALRELIO.Runtime.Messaging.Tests
 
         static TestRuntime()
         {
-            // Under Mono, sections that the tests' AppDomain first reads after a WCF host has opened come
-            // from the process's own configuration; these are read once and then kept.
+            // Under Mono, a section that the tests' AppDomain first reads after a WCF host has opened
+            // comes from the process's own configuration; the provider table is read once and kept.
             System.Data.Common.DbProviderFactories.GetFactory("System.Data.SQLite");
-            System.Configuration.ConfigurationManager.AppSettings.Get("AccessGate.PlatId");
             Directory.CreateDirectory(Dir);
         }
 

@@ -2,7 +2,6 @@
 // It answers from the host's app settings: "AccessGate.PlatId", and "AccessGate.Service.<code>"
 // as "host:port" entries separated by commas. Unset settings give nothing.
 using System.Collections.Generic;
-using System.Configuration;
 using System.Linq;
 
 namespace VALRELIO.Services.AccessGate.Api
@@ -28,13 +27,13 @@ namespace VALRELIO.Services.AccessGate.Api
             get
             {
                 long platId;
-                return long.TryParse(ConfigurationManager.AppSettings["AccessGate.PlatId"], out platId) ? platId : (long?)null;
+                return long.TryParse(VALRELIO.Stubs.HostSettings.Get("AccessGate.PlatId"), out platId) ? platId : (long?)null;
             }
         }
 
         public List<IpPort> GetServiceAddrByServiceCode(string serviceCode)
         {
-            string value = ConfigurationManager.AppSettings["AccessGate.Service." + serviceCode] ?? string.Empty;
+            string value = VALRELIO.Stubs.HostSettings.Get("AccessGate.Service." + serviceCode) ?? string.Empty;
             return value.Split(new[] { ',' }, System.StringSplitOptions.RemoveEmptyEntries)
                 .Select(entry => entry.Trim().Split(':'))
                 .Select(parts => new IpPort { IpAddress = parts[0], Port = parts.Length > 1 ? int.Parse(parts[1]) : 0 })

@@ -2,7 +2,6 @@
 // with every field, as one line to the outbox file that the host's "IM.Outbox" app setting names.
 using System;
 using System.Collections.Generic;
-using System.Configuration;
 using System.IO;
 using System.Linq;
 
@@ -91,7 +90,7 @@ namespace VALRELIO.IM.Message
 
         private static void Deliver(string call, params string[] fields)
         {
-            string outbox = ConfigurationManager.AppSettings["IM.Outbox"];
+            string outbox = VALRELIO.Stubs.HostSettings.Get("IM.Outbox");
             if (string.IsNullOrEmpty(outbox))
             {
                 throw new InvalidOperationException("The IM stand-in has no outbox: set the IM.Outbox app setting.");
