@@ -21,17 +21,6 @@ namespace VALRELIO.Runtime.Messaging.Tests
             get { return Path.Combine(Dir, "mail-" + _id + ".txt"); }
         }
 
-        private static Process Run(string fileName, string arguments)
-        {
-            return Process.Start(new ProcessStartInfo(fileName, arguments)
-            {
-                WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory,
-                UseShellExecute = false,
-                RedirectStandardInput = true,
-                RedirectStandardOutput = true
-            });
-        }
-
         private void WithSmtpServer(string address, Action action)
         {
             Process server = Run("/usr/bin/python3", "smtp_recorder.py " + address + " 25 " + Records);

@@ -25,13 +25,7 @@ namespace VALRELIO.Runtime.Messaging.Tests
         public void An_SMS_is_recorded_by_the_gateway_once_for_each_mobile_with_the_configured_account()
         {
             string records = Path.Combine(Dir, "sms-" + _id + ".txt");
-            var gateway = Process.Start(new ProcessStartInfo("mono", "SmsGateway.exe " + Address + " " + records)
-            {
-                WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory,
-                UseShellExecute = false,
-                RedirectStandardInput = true,
-                RedirectStandardOutput = true
-            });
+            Process gateway = Run("mono", "SmsGateway.exe " + Address + " " + records);
             try
             {
                 gateway.StandardOutput.ReadLine();

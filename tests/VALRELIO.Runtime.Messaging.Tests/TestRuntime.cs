@@ -113,6 +113,20 @@ namespace VALRELIO.Runtime.Messaging.Tests
         }
 
         /// <summary>
+        /// Starts a server program from the tests' folder, with its standard input and output piped.
+        /// </summary>
+        public static Process Run(string fileName, string arguments)
+        {
+            return Process.Start(new ProcessStartInfo(fileName, arguments)
+            {
+                WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory,
+                UseShellExecute = false,
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true
+            });
+        }
+
+        /// <summary>
         /// What the runtime logs while the action runs.
         /// </summary>
         public static string CaptureLog(Action<StringWriter> action)

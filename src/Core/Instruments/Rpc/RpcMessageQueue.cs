@@ -87,7 +87,7 @@ namespace VALRELIO.Runtime.Messaging.Core.Instruments.Rpc
         /// </summary>
         internal InProcMessageQueue GetLocalQueue()
         {
-            return _provider.GetLocalSendQueue(new LocalQueueKey(LocalQueuePrefix + QueueName));
+            return GetLocalQueue(QueueName);
         }
 
         /// <summary>
@@ -95,10 +95,14 @@ namespace VALRELIO.Runtime.Messaging.Core.Instruments.Rpc
         /// </summary>
         private InProcMessageQueue GetEngineQueue()
         {
-            string name = QueueName.EndsWith(ReplyQueueSuffix)
+            return GetLocalQueue(QueueName.EndsWith(ReplyQueueSuffix)
                 ? QueueName.Substring(0, QueueName.Length - ReplyQueueSuffix.Length)
-                : QueueName;
-            return _provider.GetLocalSendQueue(new LocalQueueKey(LocalQueuePrefix + name));
+                : QueueName);
+        }
+
+        private InProcMessageQueue GetLocalQueue(string queueName)
+        {
+            return _provider.GetLocalSendQueue(new LocalQueueKey(LocalQueuePrefix + queueName));
         }
 
         public override void Send(VALRELIOMessage valrelioMessage)
