@@ -1,9 +1,7 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Threading;
 using VALRELIO.Runtime.Messaging.Core;
-using VALRELIO.Runtime.Messaging.Core.Notify;
 using Xunit;
 using static VALRELIO.Runtime.Messaging.Tests.TestRuntime;
 
@@ -25,26 +23,6 @@ namespace VALRELIO.Runtime.Messaging.Tests
                 var error = Assert.Throws<VALRELIOMessagingException>(
                     () => MessageSenderFactory.CreateMessageClient().Send(NewMessage("slow" + Id, "a")));
                 Assert.Contains("SENDER_SYNC_MESSAGE_TIMEOUT", error.Message);
-            }
-        }
-
-        [Fact]
-        public void FireEvent_reaches_the_subscribers_of_that_module_and_event_only()
-        {
-            var hit = new Subscriber();
-            var otherEvent = new Subscriber();
-            var otherModule = new Subscriber();
-            BroadcastingEventManager.RegisterEventSubscriber("m" + Id, "saved", hit);
-            BroadcastingEventManager.RegisterEventSubscriber("m" + Id, "deleted", otherEvent);
-            BroadcastingEventManager.RegisterEventSubscriber("n" + Id, "saved", otherModule);
-            using (StartWith())
-            {
-                BroadcastingEventManager.FireEvent("m" + Id, "saved", new Dictionary<string, object> { { "id", 42 } });
-                WaitFor(() => hit.Arguments != null);
-                Thread.Sleep(300);
-                Assert.Equal(42, hit.Arguments["id"]);
-                Assert.Null(otherEvent.Arguments);
-                Assert.Null(otherModule.Arguments);
             }
         }
 
@@ -103,16 +81,6 @@ namespace VALRELIO.Runtime.Messaging.Tests
             WaitFor(() => TestSink.Of("s" + Id).Count == 1);
             Thread.Sleep(500);
             Assert.Single(TestSink.Of("s" + Id));
-        }
-
-        private class Subscriber : IBroadcastEventSubscriber
-        {
-            public IDictionary<string, object> Arguments;
-
-            public void DoEvent(string moduleName, string eventName, IDictionary<string, object> arguments)
-            {
-                Arguments = arguments;
-            }
         }
     }
 }

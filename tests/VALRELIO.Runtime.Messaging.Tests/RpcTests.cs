@@ -62,7 +62,7 @@ namespace VALRELIO.Runtime.Messaging.Tests
         }
 
         [Fact]
-        public void The_centre_that_the_access_gateway_names_takes_the_sends_without_a_host()
+        public void The_centre_that_the_access_gateway_names_takes_the_sends_without_a_host_and_Send_gets_its_result()
         {
             // The access gateway stand-in reads the host's configuration file on each call.
             string file = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile;
@@ -73,12 +73,14 @@ namespace VALRELIO.Runtime.Messaging.Tests
             config.Save(file);
             try
             {
-                using (StartWith(Channel("centre" + Id, TestSink())))
+                using (StartWith(Channel("centre" + Id, TestSink()), Channel("centre-bad" + Id, TestSink("Fail", "centre boom"))))
                 {
+                    var client = MessageSenderFactory.CreateMessageClient();
                     var body = new List<string> { "x" };
-                    MessageSenderFactory.CreateMessageClient().SendAsync(NewMessage("centre" + Id, body));
-                    WaitFor(() => TestSink.Of("centre" + Id).Count == 1);
-                    Assert.NotSame(body, TestSink.Of("centre" + Id)[0].Body);
+                    client.Send(NewMessage("centre" + Id, body));
+                    Assert.NotSame(body, Assert.Single(TestSink.Of("centre" + Id)).Body);
+                    var error = Assert.Throws<InvalidOperationException>(() => client.Send(NewMessage("centre-bad" + Id, "b")));
+                    Assert.Equal("centre boom", error.Message);
                 }
             }
             finally

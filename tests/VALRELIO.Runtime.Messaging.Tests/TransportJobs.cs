@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Threading;
 using VALRELIO.Runtime.Messaging.Core;
+using VALRELIO.Runtime.Messaging.Core.Notify;
 using Xunit;
 using static VALRELIO.Runtime.Messaging.Tests.TestRuntime;
 
@@ -66,6 +68,36 @@ namespace VALRELIO.Runtime.Messaging.Tests
                 Assert.Equal("T:body", reply.Body);
                 Assert.Equal(message.Headers["UniqueIdentitfier"], reply.ReplyedMessageId);
                 Assert.False(reply.IsFault);
+            }
+        }
+
+        [Fact]
+        public void FireEvent_reaches_the_subscribers_of_that_module_and_event_only()
+        {
+            var hit = new Subscriber();
+            var otherEvent = new Subscriber();
+            var otherModule = new Subscriber();
+            BroadcastingEventManager.RegisterEventSubscriber("m" + Id, "saved", hit);
+            BroadcastingEventManager.RegisterEventSubscriber("m" + Id, "deleted", otherEvent);
+            BroadcastingEventManager.RegisterEventSubscriber("n" + Id, "saved", otherModule);
+            using (StartWith())
+            {
+                BroadcastingEventManager.FireEvent("m" + Id, "saved", new Dictionary<string, object> { { "id", 42 } });
+                WaitFor(() => hit.Arguments != null);
+                Thread.Sleep(300);
+                Assert.Equal(42, hit.Arguments["id"]);
+                Assert.Null(otherEvent.Arguments);
+                Assert.Null(otherModule.Arguments);
+            }
+        }
+
+        private class Subscriber : IBroadcastEventSubscriber
+        {
+            public IDictionary<string, object> Arguments;
+
+            public void DoEvent(string moduleName, string eventName, IDictionary<string, object> arguments)
+            {
+                Arguments = arguments;
             }
         }
     }

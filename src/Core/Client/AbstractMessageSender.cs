@@ -179,8 +179,8 @@ namespace VALRELIO.Runtime.Messaging.Core.Client
             var messageSenderKey = CreateQueueKey(DefaultHostNameOrAddress, queueName);
             _messageQueue = CreateTransportQueue(messageSenderKey);
 
-            //取得发送应答消息队列名,发送消息队列名=<队列路径>_reply
-            var replyQueueKey = CreateQueueKey(DefaultHostNameOrAddress, queueName + "_reply");
+            //取得发送应答消息队列名,发送消息队列名=<队列路径>_reply；应答队列总在本机，消息中心只接收发送
+            var replyQueueKey = CreateQueueKey(RemoteQueueKey.LocalHostName, queueName + "_reply");
             _replyQueue = CreateTransportQueue(replyQueueKey);
             ProcessReplyMessageAsync();
         }
