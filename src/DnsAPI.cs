@@ -16,6 +16,14 @@ namespace VALRELIO.Runtime.Messaging
         private static extern int DnsQuery([MarshalAs(UnmanagedType.VBByRefStr)]ref String pszName, DnsType wType,
             DnsOptions options, int aipServers, ref IntPtr ppQueryResults, int pReserved);
 
+        [DllImport("dnsapi.dll", EntryPoint = "DnsRecordListFree", ExactSpelling = true)]
+        private static extern void DnsRecordListFree(IntPtr pRecordList, DnsFreeType freeType);
+
+        private enum DnsFreeType
+        {
+            DnsFreeRecordList = 1,
+        }
+
         private enum DnsOptions
         {
             DNS_QUERY_STANDARD = 0,
@@ -69,6 +77,7 @@ namespace VALRELIO.Runtime.Messaging
                 }
                 ptrResult = dns.pNext;
             }
+            DnsAPI.DnsRecordListFree(p, DnsAPI.DnsFreeType.DnsFreeRecordList);
 
             // Returns an empty array when the answer holds no MX records.
             return ((string[])list.ToArray(typeof(string)));

@@ -88,9 +88,10 @@ namespace VALRELIO.Runtime.Messaging
 
                     try
                     {
-                        SmtpClient smtp = new SmtpClient(currentServer);
-
-                        smtp.Send(mailMsg);
+                        using (SmtpClient smtp = new SmtpClient(currentServer))
+                        {
+                            smtp.Send(mailMsg);
+                        }
 
                         success = true;
                         result = null;
@@ -105,6 +106,7 @@ namespace VALRELIO.Runtime.Messaging
                         retryIndex--;
                     }
                 }
+                mailMsg.Dispose();
             }
 
             return result;
@@ -151,6 +153,8 @@ namespace VALRELIO.Runtime.Messaging
                     retryIndex--;
                 }
             }
+            smtp.Dispose();
+            mailMsg.Dispose();
            
             return result;
         }

@@ -1,3 +1,4 @@
+using System;
 using VALRELIO.Runtime.Config.Runtime;
 using VALRELIO.Runtime.Messaging.Core.Kernel.Channels;
 using System.ServiceModel;
@@ -20,10 +21,22 @@ namespace VALRELIO.Runtime.Messaging
 
             string content = GetSMContent(valrelioSMMsg);
 
-            WebServiceSoapClient proxy = new WebServiceSoapClient(new BasicHttpBinding(), new EndpointAddress(_addressURL));
-            foreach (var mobile in valrelioSMMsg.To)
+            // https地址使用传输安全，用户名和密码不以明文传送
+            BasicHttpSecurityMode securityMode = _addressURL.StartsWith(Uri.UriSchemeHttps + ":", StringComparison.OrdinalIgnoreCase)
+                ? BasicHttpSecurityMode.Transport : BasicHttpSecurityMode.None;
+            WebServiceSoapClient proxy = new WebServiceSoapClient(new BasicHttpBinding(securityMode), new EndpointAddress(_addressURL));
+            try
             {
-                proxy.SendSmsBySupersky(mobile, content, _userName, _passWord);
+                foreach (var mobile in valrelioSMMsg.To)
+                {
+                    proxy.SendSmsBySupersky(mobile, content, _userName, _passWord);
+                }
+                proxy.Close();
+            }
+            catch
+            {
+                proxy.Abort();
+                throw;
             }
         }
 

@@ -1,9 +1,9 @@
 /*
  * Stand-in for Windows' dnsapi.dll on Mono: DnsQuery_W makes a real query through the system
  * resolver (res_query, /etc/resolv.conf) and returns the answer records as a linked list laid out
- * like the DnsResultData struct that DnsAPI.cs reads (the record header, then the MX data).
- * Mono passes the name as UTF-8; names in the records are UTF-8 too. Built as libdnsapi.so and
- * mapped to "dnsapi.dll" by VALRELIO.Runtime.Messaging.dll.config.
+ * like the DnsResultData struct that DnsAPI.cs reads (the record header, then the MX data), which
+ * DnsRecordListFree frees. Mono passes the name as UTF-8; names in the records are UTF-8 too.
+ * Built as libdnsapi.so and mapped to "dnsapi.dll" by VALRELIO.Runtime.Messaging.dll.config.
  */
 #include <arpa/nameser.h>
 #include <netdb.h>
@@ -73,4 +73,16 @@ int DnsQuery_W(const char *name, int type, int options, void *servers, DnsRecord
     }
     *results = first;
     return 0;
+}
+
+void DnsRecordListFree(DnsRecord *records, int freeType)
+{
+    (void)freeType;
+    while (records != NULL) {
+        DnsRecord *next = records->pNext;
+        free(records->pName);
+        free(records->pNameExchange);
+        free(records);
+        records = next;
+    }
 }

@@ -27,6 +27,27 @@ namespace VALRELIO.Runtime.Messaging.Tests
         }
 
         [Fact]
+        public void Send_throws_the_error_of_a_sink_after_one_that_cleared_the_earlier_errors()
+        {
+            using (StartWith(Channel("clear" + Id, TestSink("Fail", "first"), TestSink("Clear", "1"), TestSink("Fail", "second"))))
+            {
+                var error = Assert.Throws<InvalidOperationException>(
+                    () => MessageSenderFactory.CreateMessageClient().Send(NewMessage("clear" + Id, "a")));
+                Assert.Equal("second", error.Message);
+            }
+        }
+
+        [Fact]
+        public void An_engine_with_no_limit_on_work_threads_still_receives()
+        {
+            using (Start(Configuration(QueueType, QueueName, Channel("nolimit" + Id, TestSink()), threads: 0)))
+            {
+                MessageSenderFactory.CreateMessageClient().Send(NewMessage("nolimit" + Id, "a"));
+                Assert.Single(TestSink.Of("nolimit" + Id));
+            }
+        }
+
+        [Fact]
         public void A_message_type_with_no_channel_is_dropped_with_a_warning()
         {
             string log = CaptureLog(captured =>

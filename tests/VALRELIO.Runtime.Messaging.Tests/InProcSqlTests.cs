@@ -1,6 +1,7 @@
 using System.Data.Common;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
 using Xunit;
 using static VALRELIO.Runtime.Messaging.Tests.TestRuntime;
 
@@ -76,12 +77,63 @@ namespace VALRELIO.Runtime.Messaging.Tests
             Assert.Equal(0L, CountStoredMessages());
         }
 
+        [Fact]
+        public void Send_throws_at_once_when_the_message_cannot_be_stored()
+        {
+            using (StartWith(Channel("unstored" + Id, TestSink())))
+            {
+                var client = MessageSenderFactory.CreateMessageClient();
+                Assert.Throws<SerializationException>(() => client.Send(NewMessage("unstored" + Id, new Unserializable())));
+                Assert.Throws<SerializationException>(() => client.SendAsync(NewMessage("unstored" + Id, new Unserializable())));
+            }
+        }
+
+        [Fact]
+        public void A_queue_file_that_another_connection_holds_locked_keeps_its_messages()
+        {
+            string config = Configuration(QueueType, QueueName, Channel("locked" + Id, TestSink()), threads: 1);
+            Start(config).Dispose();
+            var client = MessageSenderFactory.CreateMessageClient();
+            client.SendAsync(NewMessage("locked" + Id, "taken by the receive begun before the stop"));
+            WaitFor(() => TestSink.Of("locked" + Id).Count == 1);
+            client.SendAsync(NewMessage("locked" + Id, "kept"));
+            System.Threading.Thread.Sleep(500);
+            // The stored message under a queue name this process has not opened yet.
+            string copy = QueueName + "c";
+            File.Copy(QueueFile, QueueFile.Replace(QueueName + ".gmq", copy + ".gmq"));
+
+            using (DbConnection locker = Connect(copy))
+            {
+                DbCommand command = locker.CreateCommand();
+                command.CommandText = "begin exclusive";
+                command.ExecuteNonQuery();
+                // Released after the opening's 30 s busy timeout.
+                var release = System.Threading.Tasks.Task.Delay(32000).ContinueWith(_ => locker.Close());
+                using (Start(Configuration(QueueType, copy, Channel("locked" + Id, TestSink()), threads: 1)))
+                {
+                    WaitFor(() => TestSink.Of("locked" + Id).Count == 2, 45000);
+                }
+                release.Wait();
+            }
+            Assert.Equal("kept", TestSink.Of("locked" + Id)[1].Body);
+        }
+
+        private class Unserializable
+        {
+        }
+
+        private DbConnection Connect(string queueName)
+        {
+            DbConnection connection = DbProviderFactories.GetFactory("System.Data.SQLite").CreateConnection();
+            connection.ConnectionString = "data source=" + QueueFile.Replace(QueueName + ".gmq", queueName + ".gmq");
+            connection.Open();
+            return connection;
+        }
+
         private long CountStoredMessages()
         {
-            using (DbConnection connection = DbProviderFactories.GetFactory("System.Data.SQLite").CreateConnection())
+            using (DbConnection connection = Connect(QueueName))
             {
-                connection.ConnectionString = "data source=" + QueueFile;
-                connection.Open();
                 DbCommand command = connection.CreateCommand();
                 command.CommandText = "select count(*) from InProcQueue";
                 return (long)command.ExecuteScalar();

@@ -45,6 +45,27 @@ namespace VALRELIO.Runtime.Messaging.Tests
         }
 
         [Fact]
+        public void The_start_fails_while_the_port_is_taken_and_succeeds_once_it_is_free()
+        {
+            string config = Configuration(QueueType, QueueName, Channel("port" + Id, TestSink()), @"useAlonePort=""true"" alonePort=""19528""");
+            var taken = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Any, 19528);
+            taken.Start();
+            try
+            {
+                Assert.ThrowsAny<Exception>(() => Start(config).Dispose());
+            }
+            finally
+            {
+                taken.Stop();
+            }
+            using (Start(config))
+            {
+                MessageSenderFactory.CreateMessageClient().Send(NewMessage("port" + Id, "a"));
+                Assert.Single(TestSink.Of("port" + Id));
+            }
+        }
+
+        [Fact]
         public void Sending_where_nothing_listens_is_retried_three_times_then_Send_throws_the_communication_error()
         {
             var message = NewMessage("nobody" + Id, "a");

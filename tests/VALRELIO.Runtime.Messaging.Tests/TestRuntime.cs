@@ -158,7 +158,7 @@ namespace VALRELIO.Runtime.Messaging.Tests
 
     /// <summary>
     /// A sink that records each message, then fails with the "Fail" text or leaves
-    /// "Tag:body" as the channel's result; "SleepMs" delays it first.
+    /// "Tag:body" as the channel's result; "SleepMs" delays it first; "Clear" clears the errors so far.
     /// </summary>
     public class TestSink : IMessageSink
     {
@@ -166,6 +166,7 @@ namespace VALRELIO.Runtime.Messaging.Tests
         private string _tag;
         private string _fail;
         private int _sleep;
+        private bool _clear;
 
         public static List<Message> Of(string messageType)
         {
@@ -176,6 +177,10 @@ namespace VALRELIO.Runtime.Messaging.Tests
         {
             Thread.Sleep(_sleep);
             _received.Enqueue(msg);
+            if (_clear)
+            {
+                MessageContext.Current.ClearError();
+            }
             if (_fail != null)
             {
                 throw new InvalidOperationException(_fail);
@@ -188,6 +193,7 @@ namespace VALRELIO.Runtime.Messaging.Tests
             _tag = sinkCfg.Properties.GetValue("Tag");
             _fail = sinkCfg.Properties.GetValue("Fail");
             int.TryParse(sinkCfg.Properties.GetValue("SleepMs"), out _sleep);
+            _clear = sinkCfg.Properties.GetValue("Clear") != null;
         }
     }
 }

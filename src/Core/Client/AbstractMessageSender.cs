@@ -14,6 +14,7 @@ namespace VALRELIO.Runtime.Messaging.Core.Client
     /// </summary>
     public abstract class AbstractMessageSender : IMessageSender, IProviderAware
     {
+        private static readonly IGTPLog logger = VALRELIOLogManager.GetLogger<AbstractMessageSender>();
         private WeakReferenceDictionary _weakReferenceHashtable;
         private ITransportQueue _messageQueue;
         private ITransportQueue _replyQueue;
@@ -254,6 +255,9 @@ namespace VALRELIO.Runtime.Messaging.Core.Client
             }
             else
             {
+                //超时的请求从登记表中移除
+                object value;
+                AsyncResultContext.TryRemove(resultCallback.RawMessage.UniqueId, out value);
                 throw new VALRELIOMessagingException("000006$SENDER_SYNC_MESSAGE_TIMEOUT");
             }
         }
@@ -286,22 +290,30 @@ namespace VALRELIO.Runtime.Messaging.Core.Client
 
         private void AsyncReceiveReplyCallback(IAsyncResult ar)
         {
-            if (ar.IsCompleted)
+            //一条应答处理失败只记录下来，接收循环继续
+            try
             {
-                ITransportData transportData = _replyQueue.EndReceive(ar);
-                ReplyMessage replyMsg = GetReplyMessage(transportData);
-                string key = replyMsg.ReplyedMessageId;
-                object value;
-                if(AsyncResultContext.TryRemove(key, out value)
-                    && value is MessageProcessAsyncResult
-                    )
+                if (ar.IsCompleted)
                 {
-                    //将接收到的回应消息设置到发送消息后生成的等待回应的异步回调对象的返回集属性中（即完成回调的异步接口实现）
+                    ITransportData transportData = _replyQueue.EndReceive(ar);
+                    ReplyMessage replyMsg = GetReplyMessage(transportData);
+                    string key = replyMsg.ReplyedMessageId;
+                    object value;
+                    if(AsyncResultContext.TryRemove(key, out value)
+                        && value is MessageProcessAsyncResult
+                        )
+                    {
+                        //将接收到的回应消息设置到发送消息后生成的等待回应的异步回调对象的返回集属性中（即完成回调的异步接口实现）
                     
-                    MessageProcessAsyncResult result = value as MessageProcessAsyncResult;
-                    result.ReturnMessage = replyMsg;
-                    result.SetCompleted();
+                        MessageProcessAsyncResult result = value as MessageProcessAsyncResult;
+                        result.ReturnMessage = replyMsg;
+                        result.SetCompleted();
+                    }
                 }
+            }
+            catch (Exception ex)
+            {
+                logger.WriteExceptionLog(ex);
             }
             //添加异步，每次异步接收循环直到所有异步接口处理完毕
             ProcessReplyMessageAsync();
@@ -491,9 +503,12 @@ namespace VALRELIO.Runtime.Messaging.Core.Client
 
         private void InitWaitHandle()
         {
-            if (_asyncHandle == null)
+            lock (this)
             {
-                _asyncHandle = new ManualResetEvent(false);
+                if (_asyncHandle == null)
+                {
+                    _asyncHandle = new ManualResetEvent(false);
+                }
             }
         }
 

@@ -63,9 +63,6 @@ from InProcQueue limit 1", ParameterPrefix);
 
         public static DbConnection GetConnection(string queueName)
         {
-            // This check runs on every call, even when a cached connection exists, so a corrupt
-            // file can be overwritten beneath an open connection.
-            string sqlFileFullName = EnsureQueueFileExists(queueName);
             bool pool = false;
             // Double-checked lookup: Hashtable supports unlocked reads alongside a single writer,
             // so only creation takes the lock.
@@ -77,6 +74,8 @@ from InProcQueue limit 1", ParameterPrefix);
                     ret = (DbConnection)_connections[queueName];
                     if (ret == null)
                     {
+                        // 只在建立连接之前检查文件，已打开的连接下面的文件不会被覆盖
+                        string sqlFileFullName = EnsureQueueFileExists(queueName);
                         ret = CreateConnection(sqlFileFullName, pool);
                         ret.Open();
                         _connections.Add(queueName, ret);
@@ -102,7 +101,7 @@ from InProcQueue limit 1", ParameterPrefix);
             {
                 // A missing or unreadable queue file is replaced by a copy of the embedded
                 // "app.db" template, and any messages it held are discarded.
-                Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(typeof(SqlUtils), "app.db");
+                using (Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(typeof(SqlUtils), "app.db"))
                 using (FileStream fs = new FileStream(sqlFileFullName, FileMode.Create, FileAccess.Write, FileShare.None))
                 {
                     stream.CopyTo(fs);
@@ -129,7 +128,8 @@ from InProcQueue limit 1", ParameterPrefix);
             return ret;
         }
         /// <summary>
-        /// A DbException, from opening the file or from the test query, counts as invalid.
+        /// A DbException, from opening the file or from the test query, counts as invalid, unless it
+        /// says that another connection holds the file locked (SQLITE_BUSY 5, SQLITE_LOCKED 6).
         /// </summary>
         private static bool TestConnection(string sqlFileFullName)
         {
@@ -142,9 +142,12 @@ from InProcQueue limit 1", ParameterPrefix);
                 cmd.ExecuteScalar();
                 return true;
             }
-            catch (DbException)
+            catch (DbException ex)
             {
-                return false;
+                // 提供程序的错误码属性各有类型（整数或枚举），取异常类型自己声明的那个
+                PropertyInfo code = ex.GetType().GetProperty("ErrorCode", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly);
+                int errorCode = code == null ? ex.ErrorCode : Convert.ToInt32(code.GetValue(ex, null));
+                return errorCode == 5 || errorCode == 6;
             }
             finally
             {

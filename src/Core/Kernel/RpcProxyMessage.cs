@@ -137,7 +137,7 @@ namespace VALRELIO.Runtime.Messaging.Core.Kernel
             _sendQueue = RpcMessageQueue.Open(sendQueueKey,sendPersistentMode);
 
             var responseQueueKey = (RemoteQueueKey2)info.GetValue("ResponseQueueKey", typeof(RemoteQueueKey2));
-            // GetObjectData writes the response entries only when a response queue exists. The key
+            // GetObjectData writes a null key, and no mode, when there is no response queue. The key
             // is read before the mode so that the mode is never requested when it was not written.
             if (responseQueueKey == null)
             {
@@ -158,9 +158,9 @@ namespace VALRELIO.Runtime.Messaging.Core.Kernel
             // The send queue must be set before serialization; a null _sendQueue throws here.
             info.AddValue("SendQueueKey", this._sendQueue.Key);
             info.AddValue("SendQueuePersistentMode", this._sendQueue.PersistentMode);
+            info.AddValue("ResponseQueueKey", this._responseQueue != null ? this._responseQueue.Key : null);
             if (this._responseQueue != null)
             {
-                info.AddValue("ResponseQueueKey", this._responseQueue.Key);
                 info.AddValue("ResponseQueuePersistentMode", this._responseQueue.PersistentMode);
             }
         }

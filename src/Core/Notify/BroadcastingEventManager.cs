@@ -60,10 +60,12 @@ namespace VALRELIO.Runtime.Messaging.Core.Notify
                 subscribers = (ICollection<IBroadcastEventSubscriber>)_eventMappings[key];
             }
 
-            // The HashSet drops repeat registrations of the same subscriber instance. Adding is
-            // not locked, so concurrent registrations for the same key, or a registration made
-            // during DoEvent's enumeration, can race.
-            subscribers.Add(subscriber);
+            // The HashSet drops repeat registrations of the same subscriber instance. Adding locks
+            // the set, and DoEvent enumerates a copy taken under the same lock.
+            lock (subscribers)
+            {
+                subscribers.Add(subscriber);
+            }
         }
 
         /// <summary>
@@ -76,7 +78,12 @@ namespace VALRELIO.Runtime.Messaging.Core.Notify
             var subscribers = (ICollection<IBroadcastEventSubscriber>)_eventMappings[key];
             if (subscribers != null && subscribers.Count > 0)
             {
-                foreach (var subscriber in subscribers)
+                List<IBroadcastEventSubscriber> copy;
+                lock (subscribers)
+                {
+                    copy = new List<IBroadcastEventSubscriber>(subscribers);
+                }
+                foreach (var subscriber in copy)
                 {
                     // One failing subscriber is only logged, so the rest still receive the event.
                     try

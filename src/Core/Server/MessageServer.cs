@@ -160,6 +160,9 @@ namespace VALRELIO.Runtime.Messaging.Core.Server {
         private void DoWork(Message msg) {
             try {
                 Dispatcher.Dispatch(msg);
+            } catch (Exception ex) {
+                //处理失败的消息只记录下来，接收循环继续
+                logger.WriteExceptionLog(ex);
             } finally {
                 if (_workingThreadCountSemaphore != null) {
                     _workingThreadCountSemaphore.Release();
@@ -170,11 +173,16 @@ namespace VALRELIO.Runtime.Messaging.Core.Server {
         public  override void Start() {
             lock (this) {
                 if (!_isStarted) {
-                    while (_workingThreadCountSemaphore.Wait(500)) {
+                    //先置为已启动，启动期间完成的消息释放的工作线程会重新接收
+                    _isStarted = true;
+                    //不限工作线程数时只有一个接收循环
+                    if (_workingThreadCountSemaphore == null) {
+                        Listener.BeginReceiveMessage(AsyncReceiveMessageCallback);
+                    }
+                    while (_workingThreadCountSemaphore != null && _workingThreadCountSemaphore.Wait(500)) {
                         Listener.BeginReceiveMessage(AsyncReceiveMessageCallback);
                     }
                     logger.WriteTraceLog(LogLevel.Info, "消息引擎调度线程启动完成");
-                    _isStarted = true;
                 }
             }
         }

@@ -76,12 +76,12 @@ namespace VALRELIO.Runtime.Messaging.Core.Server
         }
 
         /// <summary>
-        /// This blocking receive does not update ResponseQueue, so a reply after it uses whatever
-        /// the last EndReceiveMessage on this thread stored.
+        /// Like EndReceiveMessage, this blocking receive sets ResponseQueue for this thread's reply.
         /// </summary>
         public sealed override Message ReceiveMessage()
         {
             VALRELIOMessage valrelioMessage = _messageQueue.Receive();
+            ResponseQueue = valrelioMessage.GetResponseQueue();
             return valrelioMessage.Body as Message;
         }
     }

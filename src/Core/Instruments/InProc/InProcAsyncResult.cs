@@ -14,6 +14,8 @@ namespace VALRELIO.Runtime.Messaging.Core.Instruments.InProc
         
         private AsyncCallback _asyncCallbackAction;
 
+        private object _asyncState;
+
         private readonly object _syncRoot = new object();
 
         public WaitHandle AsyncWaitHandle
@@ -33,9 +35,10 @@ namespace VALRELIO.Runtime.Messaging.Core.Instruments.InProc
 			set{ _valrelioMessage = value;}
 		}
 
-		internal InProcAsyncResult(AsyncCallback callback)
+		internal InProcAsyncResult(AsyncCallback callback, object asyncState)
 		{
 			_asyncCallbackAction = callback;
+			_asyncState = asyncState;
 		}
 
         public bool IsCompleted
@@ -74,7 +77,7 @@ namespace VALRELIO.Runtime.Messaging.Core.Instruments.InProc
 
 		public object AsyncState
 		{
-			get { return _valrelioMessage; }
+			get { return _asyncState; }
 		}
 
 		#endregion

@@ -24,9 +24,14 @@ namespace VALRELIO.Runtime.Messaging.Core.Instruments.InProc
 			Monitor.PulseAll(SyncObject);
 		}
 
-		protected void WaitMessage()
+		protected bool WaitMessage(DateTime deadline)
 		{
-			Monitor.Wait(SyncObject);
+			if (deadline == DateTime.MaxValue)
+			{
+				return Monitor.Wait(SyncObject);
+			}
+			TimeSpan left = deadline - DateTime.UtcNow;
+			return left > TimeSpan.Zero && Monitor.Wait(SyncObject, left);
 		}
 
 		public sealed override void Send(VALRELIOMessage valrelioMessage)
@@ -43,25 +48,27 @@ namespace VALRELIO.Runtime.Messaging.Core.Instruments.InProc
 			catch (Exception ex)
 			{
 				logger.WriteExceptionLog(ex, m => { m("向队列[{0}]发送消息失败", Key); });
+				throw;
 			}
 			logger.WriteTraceLog(LogLevel.Detail, m => { m("向队列[{0}]发送消息成功", Key); });
 		}
 
 		protected abstract void InnerSend(VALRELIOMessage valrelioMessage);
 
-		private void ReceiveAction(InProcAsyncResult result)
+		private void ReceiveAction(InProcAsyncResult result, TimeSpan timeout)
 		{
 			VALRELIOMessage message = null;
+			// 有限的超时到期后以空消息完成
+			DateTime deadline = timeout == InfiniteTimeout ? DateTime.MaxValue : DateTime.UtcNow + timeout;
 			lock (SyncObject)
 			{
 				for (;;)
 				{
 					message = InnerReceiveAction();
-					if (message != null)
+					if (message != null || !WaitMessage(deadline))
 					{
 						break;
 					}
-					WaitMessage();
 				}
 				NotifyAllWorkerThreadReady();
 			}
@@ -74,8 +81,8 @@ namespace VALRELIO.Runtime.Messaging.Core.Instruments.InProc
 
 		public sealed override IAsyncResult BeginReceive(TimeSpan timeout, object asyncState, AsyncCallback callback)
 		{
-			var result = new InProcAsyncResult(callback);
-			ThreadWorker worker = new ThreadWorker(ReceiveAction, result);
+			var result = new InProcAsyncResult(callback, asyncState);
+			ThreadWorker worker = new ThreadWorker(r => ReceiveAction(r, timeout), result);
 			ThreadPool.QueueUserWorkItem(worker.ThreadWorkerRun, asyncState);
 			return result;
 		}
@@ -84,6 +91,7 @@ namespace VALRELIO.Runtime.Messaging.Core.Instruments.InProc
 		{
 			IAsyncResult asyncResult = BeginReceive(InfiniteTimeout, null, null);
 			asyncResult.AsyncWaitHandle.WaitOne();
+			asyncResult.AsyncWaitHandle.Close();
 			InProcAsyncResult inProcAsyncResult = (InProcAsyncResult) asyncResult;
 			return inProcAsyncResult.Message;
 		}
@@ -91,9 +99,13 @@ namespace VALRELIO.Runtime.Messaging.Core.Instruments.InProc
 		public sealed override VALRELIOMessage EndReceive(IAsyncResult ar)
 		{
 			var result = ar as InProcAsyncResult;
-			if (result == null || !result.IsCompleted)
+			if (result == null)
 			{
 				return null;
+			}
+			if (!result.IsCompleted)
+			{
+				result.AsyncWaitHandle.WaitOne();
 			}
 			return result.Message;
 		}

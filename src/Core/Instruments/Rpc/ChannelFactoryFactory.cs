@@ -23,7 +23,14 @@ namespace VALRELIO.Runtime.Messaging.Core.Instruments.Rpc
 			if (channelFactory != null && channelFactory.State != CommunicationState.Opened)
 			{
 				channelFactory.Abort();
-				_channelFactory = null;
+				lock (this)
+				{
+					// 其他线程可能已换上新开的工厂，只清除自己读到的那个
+					if (_channelFactory == channelFactory)
+					{
+						_channelFactory = null;
+					}
+				}
 			}
 
 			if (_channelFactory == null)

@@ -19,7 +19,7 @@ namespace VALRELIO.Runtime.Messaging.Core.Kernel.Channels
         private IDictionary _items;
         private List<Exception> _errors;
 
-        private bool _errorCleared;
+        private int _firstError;
 
         internal MessageContext()
         {
@@ -47,12 +47,12 @@ namespace VALRELIO.Runtime.Messaging.Core.Kernel.Channels
         }
 
         /// <summary>
-        /// Clearing hides the first error from Error, but AllErrors still returns every recorded
-        /// error.
+        /// Clearing hides the errors recorded so far from Error, so Error returns the first error
+        /// added after it; AllErrors still returns every recorded error.
         /// </summary>
         public void ClearError()
         {
-            _errorCleared = true;
+            _firstError = _errors != null ? _errors.Count : 0;
         }
 
         /// <summary>
@@ -81,9 +81,9 @@ namespace VALRELIO.Runtime.Messaging.Core.Kernel.Channels
         {
             get 
             {
-                if (_errors != null && _errors.Count > 0 && !_errorCleared)
+                if (_errors != null && _errors.Count > _firstError)
                 {
-                    return _errors[0];
+                    return _errors[_firstError];
                 }
                 return null;
             }

@@ -68,6 +68,7 @@ namespace VALRELIO.Runtime.Messaging.Core.Server.MSMQ {
 
         public sealed override Message ReceiveMessage() {
             var msmqMsg = _messageQueue.Receive();
+            ReplyMessageQueue = msmqMsg.ResponseQueue;
             return msmqMsg.Body as Message;
         }
     }

@@ -113,8 +113,7 @@ namespace VALRELIO.Runtime.Messaging.Core.Instruments.Rpc.ServiceModel
             //注册Closed 事件
             svcHost.Closed += new EventHandler(OnServiceClosed);
             svcHost.Faulted += new EventHandler(OnComunicationObjectFaulted);
-            // An open failure is logged but not rethrown, and the host is still added to the list,
-            // so a failed host stays keyed under its queue name.
+            // An open failure is logged and rethrown, and the failed host is not added to the list.
             try
             {
                 svcHost.Open();
@@ -123,6 +122,7 @@ namespace VALRELIO.Runtime.Messaging.Core.Instruments.Rpc.ServiceModel
             catch (Exception ex)
             {
                 logger.WriteExceptionLog(ex, m => m("开启消息队列[{0}]失败，错误是:{1}", key, ex.Message));
+                throw;
             }
             // The host collection is keyed by queue name, so opening a second listener for the
             // same queue name throws here.
@@ -192,11 +192,12 @@ namespace VALRELIO.Runtime.Messaging.Core.Instruments.Rpc.ServiceModel
             VALRELIOMessage valrelioMessage = CreateMessageForSend(proxyMessage);
             //此处发送消息
             logger.WriteTraceLog(LogLevel.Normal, m => m("即将开始向消息队列[{0}]发送异步消息", _rpcQueueKey));
+            // 结束调用的是开始调用的那个通道：共享的_innerService可能已被其他发送替换
             SafeInvokeWcfService(() => this._innerService.BeginSend(valrelioMessage, ar => 
             {
                 try
                 {
-                    this._innerService.EndSend(ar);
+                    ((IRpcMessageQueueService)ar.AsyncState).EndSend(ar);
                     logger.WriteTraceLog(LogLevel.Normal, m => m("向消息队列[{0}]发送异步消息完成", _rpcQueueKey));
                 }
                 catch (Exception ex2)
@@ -207,7 +208,7 @@ namespace VALRELIO.Runtime.Messaging.Core.Instruments.Rpc.ServiceModel
                         exceptionCallback(ex2);
                     }
                 }
-            },null)
+            }, this._innerService)
             );
         }
 
@@ -312,7 +313,8 @@ namespace VALRELIO.Runtime.Messaging.Core.Instruments.Rpc.ServiceModel
             }
             lock (_hosts)
             {
-                foreach (MessageQueueServiceHost svcHost in _hosts)
+                // 关闭的host会从集合中移除，所以遍历集合的副本
+                foreach (MessageQueueServiceHost svcHost in new List<MessageQueueServiceHost>(_hosts))
                 {
                     try
                     {
