@@ -16,7 +16,12 @@ namespace VALRELIO.Runtime.Messaging.Tests
 
         private string QueueFile
         {
-            get { return Path.Combine(Dir, "App_Data", "data", "FileStorage", "DataFiles", "queues", QueueName + ".gmq"); }
+            get { return QueueFileOf(QueueName); }
+        }
+
+        private static string QueueFileOf(string queueName)
+        {
+            return Path.Combine(Dir, "App_Data", "data", "FileStorage", "DataFiles", "queues", queueName + ".gmq");
         }
 
         [Fact]
@@ -47,14 +52,7 @@ namespace VALRELIO.Runtime.Messaging.Tests
         [Fact]
         public void A_message_sent_while_no_engine_runs_is_kept_in_its_queue_file_and_handled_after_a_restart()
         {
-            string config = Configuration(QueueType, QueueName, Channel("keep" + Id, TestSink()), threads: 1);
-            Start(config).Dispose();
-            var client = MessageSenderFactory.CreateMessageClient();
-            // The stopped engine still ends the one receive it had begun.
-            client.SendAsync(NewMessage("keep" + Id, "taken by the receive begun before the stop"));
-            WaitFor(() => TestSink.Of("keep" + Id).Count == 1);
-            client.SendAsync(NewMessage("keep" + Id, "kept"));
-            System.Threading.Thread.Sleep(500);
+            string config = StoreOneMessage("keep" + Id);
             Assert.Equal(1L, CountStoredMessages());
 
             using (Start(config))
@@ -91,16 +89,10 @@ namespace VALRELIO.Runtime.Messaging.Tests
         [Fact]
         public void A_queue_file_that_another_connection_holds_locked_keeps_its_messages()
         {
-            string config = Configuration(QueueType, QueueName, Channel("locked" + Id, TestSink()), threads: 1);
-            Start(config).Dispose();
-            var client = MessageSenderFactory.CreateMessageClient();
-            client.SendAsync(NewMessage("locked" + Id, "taken by the receive begun before the stop"));
-            WaitFor(() => TestSink.Of("locked" + Id).Count == 1);
-            client.SendAsync(NewMessage("locked" + Id, "kept"));
-            System.Threading.Thread.Sleep(500);
+            StoreOneMessage("locked" + Id);
             // The stored message under a queue name this process has not opened yet.
             string copy = QueueName + "c";
-            File.Copy(QueueFile, QueueFile.Replace(QueueName + ".gmq", copy + ".gmq"));
+            File.Copy(QueueFile, QueueFileOf(copy));
 
             using (DbConnection locker = Connect(copy))
             {
@@ -122,10 +114,27 @@ namespace VALRELIO.Runtime.Messaging.Tests
         {
         }
 
-        private DbConnection Connect(string queueName)
+        /// <summary>
+        /// Starts and stops the engine, then leaves one message "kept" of the type in the queue file;
+        /// the stopped engine still ends the one receive it had begun, so that takes the first message.
+        /// Returns the configuration.
+        /// </summary>
+        private string StoreOneMessage(string messageType)
+        {
+            string config = Configuration(QueueType, QueueName, Channel(messageType, TestSink()), threads: 1);
+            Start(config).Dispose();
+            var client = MessageSenderFactory.CreateMessageClient();
+            client.SendAsync(NewMessage(messageType, "taken by the receive begun before the stop"));
+            WaitFor(() => TestSink.Of(messageType).Count == 1);
+            client.SendAsync(NewMessage(messageType, "kept"));
+            System.Threading.Thread.Sleep(500);
+            return config;
+        }
+
+        private static DbConnection Connect(string queueName)
         {
             DbConnection connection = DbProviderFactories.GetFactory("System.Data.SQLite").CreateConnection();
-            connection.ConnectionString = "data source=" + QueueFile.Replace(QueueName + ".gmq", queueName + ".gmq");
+            connection.ConnectionString = "data source=" + QueueFileOf(queueName);
             connection.Open();
             return connection;
         }
